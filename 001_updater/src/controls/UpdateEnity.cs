@@ -6,6 +6,8 @@ using System.IO;
 
 namespace controls
 {
+	public enum UpdateType { }
+
 	public class UpdateEnity
 	{
 		public string displayname;

@@ -18,6 +18,8 @@ namespace updater
         
     }
 
+    public enum UpdateState { Fetching, FetchingError, Waiting, Updating, Done }
+
     internal static class Program
     {
         /// <summary>
