@@ -17,7 +17,7 @@ namespace updater
 
     class netupdater
     {
-        static private string update_path = "https://updates.example/update/ask.php";
+        static private string update_path = Environment.GetEnvironmentVariable("UPDATE_PATH") ?? "https://updates.example/update/ask.php";
         
         public static void FetchUpdates()
         {
@@ -278,7 +278,7 @@ namespace updater
 		{
 			try
 			{
-				string root = Path.GetFullPath(baseFolder).TrimEnd('\\') + @"\";
+				string root = Path.GetFullPath(baseFolder.TrimEnd('\\') + @"\");
 				string full = Path.GetFullPath(baseFolder + @"\" + relative);
 				return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
 			}

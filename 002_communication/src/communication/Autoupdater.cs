@@ -21,7 +21,7 @@ namespace communication
         static int last_engine = 0;
         static int last_updater = 0;
 
-        static string update_path = "https://loader.updates.example/update/ask.php";
+        static string update_path = Environment.GetEnvironmentVariable("UPDATE_PATH") ?? "https://loader.updates.example/update/ask.php";
 
         public static void GetVersions()
         {
