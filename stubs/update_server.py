@@ -99,12 +99,13 @@ class Handler(BaseHTTPRequestHandler):
 
 
 def certificate():
+    # A subject of its own, so that Mono finds this certificate and not another localhost one.
     folder = os.path.join(HERE, ".cert")
     crt, key = os.path.join(folder, "cert.crt"), os.path.join(folder, "cert.key")
     if not os.path.isfile(crt):
         os.makedirs(folder, exist_ok=True)
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "365",
-                        "-subj", "/CN=localhost", "-addext", "subjectAltName=DNS:localhost,IP:127.0.0.1",
+                        "-subj", "/CN=localhost/O=update stand-in %d" % os.getpid(), "-addext", "subjectAltName=DNS:localhost,IP:127.0.0.1",
                         "-keyout", key, "-out", crt], check=True, capture_output=True)
     subprocess.run(["cert-sync", "--user", crt], check=True, capture_output=True)
     return crt, key
