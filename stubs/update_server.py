@@ -10,13 +10,13 @@ catalogue beside it (catalogue.json) and serves the catalogue's files under /fil
       catalogue's updater is newer than up, "upd" when one of cl, ap, en is older than its
       newest entry, else an empty body.
 Files are looked up in stubs/files, then in bin/ (the built programs); the client zip
-tibia<ver>.zip is made from the client stand-in (stubs/client). In .xml files "@BASE@" is
+tibia<ver>.zip is made from the client stand-in (stubs/client) and sent slowly. In .xml files "@BASE@" is
 replaced by this server's address. On start it makes its own certificate for localhost and
 has Mono trust it (cert-sync --user).
 Usage: python3 stubs/update_server.py [port]   (default 8443; UPDATE_PATH is then
 https://localhost:8443/update/ask.php)
 """
-import io, json, os, ssl, subprocess, sys, zipfile
+import io, json, os, ssl, subprocess, sys, time, zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlparse, parse_qs
 from xml.sax.saxutils import escape
@@ -62,7 +62,8 @@ def client_zip(name):
     with zipfile.ZipFile(buf, "w") as z:
         z.write(exe, "tibia.exe")
         z.writestr("tibia.dat", "data of " + name)
-        z.writestr("tibia.spr", "sprites of " + name)
+        # Sprites as large as a real client's, stored, so that a download takes a while.
+        z.writestr("tibia.spr", bytes(2 * 1024 * 1024), zipfile.ZIP_STORED)
     return buf.getvalue()
 
 
@@ -95,7 +96,12 @@ class Handler(BaseHTTPRequestHandler):
         self.send_response(200)
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
-        self.wfile.write(data)
+        # Client zips go out slowly, 320 kB/s, so that their progress and cancel can be seen.
+        step = 32 * 1024 if url.path.endswith(".zip") else len(data)
+        for i in range(0, len(data), step):
+            self.wfile.write(data[i:i + step])
+            if step < len(data):
+                time.sleep(0.1)
 
 
 def certificate():

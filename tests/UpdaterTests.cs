@@ -51,7 +51,7 @@ public class UpdaterTests
         Assert.Equal(new[] { "Clients list", "Loader data", "Software list" }, Core.updatelist.Items.Select(i => i.name).OrderBy(n => n));
         Assert.Equal("Not installed (yet)", Core.updatelist.GetUpdateStatus(Core.updatelist.GetItem("Loader data")));
 
-        form = Fetch(6, 3, 10);
+        form = Fetch(6, 3, 9);
         Assert.Empty(Core.updatelist.Items);
         Assert.Equal("No new updates.", Status(form));
     }

@@ -1,5 +1,5 @@
 // Stand-in for the game client, which can't be had here. Started, it records its arguments
-// and working folder in launch.log beside itself, so that a launch by the loader can be seen.
+// and working folder in launch.log in that folder, so that a launch by the loader can be seen.
 using System;
 using System.IO;
 
@@ -7,7 +7,7 @@ static class Program
 {
     static void Main(string[] args)
     {
-        File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "launch.log"),
+        File.AppendAllText(Path.Combine(Environment.CurrentDirectory, "launch.log"),
             "args: " + string.Join(" ", args) + Environment.NewLine + "folder: " + Environment.CurrentDirectory + Environment.NewLine);
     }
 }

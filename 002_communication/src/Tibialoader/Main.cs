@@ -121,7 +121,9 @@ namespace Tibialoader
         {
             SoftwareApp app = slist.GetItem(appname);
             ProcessStartInfo info = new ProcessStartInfo(app.path + "tibia.exe", Configuration.tibia_arguments);
-            info.WorkingDirectory = app.path;
+            // GetFullPath gives the platform's separators: Mono can't start a process in a folder
+            // written with backslashes.
+            info.WorkingDirectory = System.IO.Path.GetFullPath(app.path);
             Process.Start(info);
         }
 
