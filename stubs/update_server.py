@@ -97,7 +97,7 @@ class Handler(BaseHTTPRequestHandler):
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         # Client zips go out slowly, 320 kB/s, so that their progress and cancel can be seen.
-        step = 32 * 1024 if url.path.endswith(".zip") else len(data)
+        step = 32 * 1024 if url.path.endswith(".zip") else max(len(data), 1)
         for i in range(0, len(data), step):
             self.wfile.write(data[i:i + step])
             if step < len(data):
