@@ -4,13 +4,13 @@
 A small HTTPS server on this machine that answers the programs' /update/ask.php from the
 catalogue beside it (catalogue.json) and serves the catalogue's files under /files/.
   t=d (the updater; cl, ap, en): <updates><update>...</update></updates> with each entry of
-      the lists cl, ap, en newer than the version asked for, one element a line (the
-      programs' XML readers skip an element that follows another without whitespace).
+      the lists cl, ap, en newer than the version asked for, with no whitespace between elements.
   t=a (the loader's update check; cl, ap, en, up): "new:<url of updater.exe>" when the
       catalogue's updater is newer than up, "upd" when one of cl, ap, en is older than its
       newest entry, else an empty body.
 Files are looked up in stubs/files, then in bin/ (the built programs); the client zip
-tibia<ver>.zip is made from the client stand-in (stubs/client) and sent slowly. In .xml files "@BASE@" is
+tibia<ver>.zip is made from the client stand-in (stubs/client) and sent slowly. A file asked for
+with the query "nolength" is sent without Content-Length. In .xml files "@BASE@" is
 replaced by this server's address. On start it makes its own certificate for localhost and
 has Mono trust it (cert-sync --user).
 Usage: python3 stubs/update_server.py [port]   (default 8443; UPDATE_PATH is then
@@ -41,12 +41,12 @@ def answer(query):
     entries = catalogue()
     if query.get("t", [""])[0] == "d":
         body = "".join(
-            "<update>\n <name>%s</name>\n <desc>%s</desc>\n <url>%s/files/%s</url>\n <path>%s</path>\n"
-            " <reload>%d</reload>\n <restart>%d</restart>\n</update>\n"
+            "<update><name>%s</name><desc>%s</desc><url>%s/files/%s</url><path>%s</path>"
+            "<reload>%d</reload><restart>%d</restart></update>"
             % (escape(e["name"]), escape(e["desc"]), BASE, e["file"], escape(e["path"]),
                e["reload"], e["restart"])
             for e in newer(entries, versions, ("cl", "ap", "en")))
-        return "<updates>\n%s</updates>" % body
+        return "<updates>%s</updates>" % body
     updater = newer(entries, versions, ("up",))
     if updater:
         return "new:%s/files/%s" % (BASE, updater[0]["file"])
@@ -94,7 +94,8 @@ class Handler(BaseHTTPRequestHandler):
             self.send_error(404)
             return
         self.send_response(200)
-        self.send_header("Content-Length", str(len(data)))
+        if url.query != "nolength":
+            self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         # Client zips go out slowly, 320 kB/s, so that their progress and cancel can be seen.
         step = 32 * 1024 if url.path.endswith(".zip") else max(len(data), 1)

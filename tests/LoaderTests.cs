@@ -119,6 +119,12 @@ public class LoaderTests
             Assert.False(Configuration.show_wizard);
             Assert.False(Configuration.autoupdate);
             Assert.Equal("-console", Configuration.tibia_arguments);
+
+            // Elements with no whitespace between them.
+            File.WriteAllText("config.xml", "<config><showwizard>1</showwizard><autoupdate>0</autoupdate></config>");
+            Configuration.autoupdate = true;
+            Configuration.LoadFromXML("config.xml");
+            Assert.False(Configuration.autoupdate);
         }
         finally
         {
@@ -161,7 +167,7 @@ public class LoaderTests
         string dir = TempFolder();
         Environment.CurrentDirectory = dir;
         File.WriteAllText(Path.Combine(dir, "apps.xml"),
-            "<apps ver=\"3\">\n<application name=\"tibia860\">\n<desc>Client 8.60</desc>\n<webpath>" + Server + "/files/tibia860.zip</webpath>\n</application>\n</apps>\n");
+            "<apps ver=\"3\"><application name=\"tibia860\"><desc>Client 8.60</desc><webpath>" + Server + "/files/tibia860.zip</webpath></application></apps>");
         SoftwareList list = new SoftwareList(new ListBox());
         list.LoadXML(Path.Combine(dir, "apps.xml"));
         return list;
@@ -176,6 +182,7 @@ public class LoaderTests
             SoftwareList list = LoadList();
             Assert.Equal(3, list.XMLVersion);
             SoftwareApp app = list.GetItem("tibia860");
+            Assert.Equal(Server + "/files/tibia860.zip", app.webpath);
             Assert.Equal("Not installed", list.GetAppStatus(app));
 
             app.Download();

@@ -86,27 +86,27 @@ namespace updater
 										{
 											if (uReader.Name == "name")
 											{
-												name = uReader.ReadElementContentAsString();
+												name = uReader.ReadString();
 											}
 											else if (uReader.Name == "desc")
 											{
-												desc = uReader.ReadElementContentAsString();
+												desc = uReader.ReadString();
 											}
 											else if (uReader.Name == "url")
 											{
-												url = uReader.ReadElementContentAsString();
+												url = uReader.ReadString();
 											}
 											else if (uReader.Name == "path")
 											{
-												path = uReader.ReadElementContentAsString();
+												path = uReader.ReadString();
 											}
 											else if (uReader.Name == "reload")
 											{
-												reload = (uReader.ReadElementContentAsInt() != 0);
+												reload = (XmlConvert.ToInt32(uReader.ReadString()) != 0);
 											}
 											else if (uReader.Name == "restart")
 											{
-												restart = (uReader.ReadElementContentAsInt() != 0);
+												restart = (XmlConvert.ToInt32(uReader.ReadString()) != 0);
 											}
 										}
 									}

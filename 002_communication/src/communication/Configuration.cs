@@ -29,23 +29,23 @@ namespace communication
                     {
                         if (reader.Name == "showwizard")
                         {
-                            if (reader.ReadElementContentAsInt() == 0)
+                            if (XmlConvert.ToInt32(reader.ReadString()) == 0)
                                 show_wizard = false;
                         }
                         else if (reader.Name == "register_protocol")
                         {
-                            if (reader.ReadElementContentAsInt() == 0)
+                            if (XmlConvert.ToInt32(reader.ReadString()) == 0)
                                 register_protocol = false;
                         }
                         else if (reader.Name == "autoupdate")
                         {
-                            if (reader.ReadElementContentAsInt() == 0)
+                            if (XmlConvert.ToInt32(reader.ReadString()) == 0)
                                 autoupdate = false;
                         }
                         else if (reader.Name == "tibia_arguments")
-                            tibia_arguments = reader.ReadElementContentAsString();
+                            tibia_arguments = reader.ReadString();
                         else if (reader.Name == "multiclient")
-                            multiclient = (reader.ReadElementContentAsInt() != 0);
+                            multiclient = (XmlConvert.ToInt32(reader.ReadString()) != 0);
                     }
                 }
                 reader.Close();

@@ -201,19 +201,19 @@ namespace controls
                     else if (reader.Name == "displayname")
                     {
                         if (app != null)
-                            app.displayname = reader.ReadElementContentAsString();
+                            app.displayname = reader.ReadString();
                     }
                     // Description
                     else if (reader.Name == "desc")
                     {
                         if (app != null)
-                            app.desc = reader.ReadElementContentAsString();
+                            app.desc = reader.ReadString();
                     }
                     // Download link
                     else if (reader.Name == "webpath")
                     {
                         if (app != null)
-                            app.webpath = reader.ReadElementContentAsString();
+                            app.webpath = reader.ReadString();
                     }
                     // Software name
                     else if (reader.Name == "application")
