@@ -193,6 +193,12 @@ public class LoaderTests
             app.Remove();
             Assert.False(app.IsDownloaded());
             Assert.Equal("Not installed", list.GetAppStatus(app));
+
+            // A server that sends no Content-Length.
+            app.webpath += "?nolength";
+            app.Download();
+            app.downloadthread.Join();
+            Assert.True(app.IsDownloaded());
         }
         finally
         {

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -81,6 +82,10 @@ public class UpdaterTests
         File.Delete(Path.Combine(folder, "loader_data.txt"));
         MainUpdater form = Fetch(5, 2, 9);
         Core.updatelist.GetItem("Loader data").wantit = false;
+        // The loader has closed before the lists' reload is asked of it.
+        Process loader = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
+        loader.WaitForExit();
+        form.changer_pid = loader.Id;
 
         netupdater.DownloadUpdates();
 
@@ -91,5 +96,18 @@ public class UpdaterTests
         Assert.Equal(InstallState.done, Core.updatelist.GetItem("Software list").install_state);
         Assert.False(File.Exists(Path.Combine(folder, "loader_data.txt")));
         Assert.False(Directory.Exists(Path.Combine(folder, "updates")));
+    }
+
+    [Fact]
+    public void CancelledDownloadIsNotInstalled()
+    {
+        Fetch(5, 2, 9);
+        Core.updatelist.GetItem("Software list").wantit = false;
+        Core.updatelist.GetItem("Loader data").wantit = false;
+        Core.updatelist.GetItem("Clients list").CancelDownload();
+
+        netupdater.DownloadUpdates();
+
+        Assert.Equal(InstallState.none, Core.updatelist.GetItem("Clients list").install_state);
     }
 }

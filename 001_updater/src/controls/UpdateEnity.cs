@@ -61,7 +61,7 @@ namespace controls
 			download_error = DownloadError.none;
 			if (threaded)
 			{
-				if (downloadthread == null || downloadthread.ThreadState != ThreadState.Running)
+				if (downloadthread == null || !downloadthread.IsAlive)
 				{
 					downloadthread = new Thread(DownloadWorker);
 					downloadthread.Start();
@@ -119,8 +119,9 @@ namespace controls
 						download_speed = downloaded / (int)System.DateTime.Now.Subtract(timestamp).TotalSeconds / 1000;
 						CallRefresh();
 					}
-					download_percent = (int)((long)downloaded * 100 / downloadsize);
-				} while (downloaded < downloadsize && !force_stop && dlbuffer>0);
+					if (downloadsize > 0)
+						download_percent = (int)((long)downloaded * 100 / downloadsize);
+				} while ((downloadsize == 0 || downloaded < downloadsize) && !force_stop && dlbuffer>0);
 				writestream.Close();
 				stream.Close();
 			}
@@ -130,7 +131,7 @@ namespace controls
 				install_state = InstallState.error;
 				return;
 			}
-			this.install_state = InstallState.downloaded;
+			this.install_state = force_stop ? InstallState.none : InstallState.downloaded;
 			force_stop = false;
 			CallRefresh();
 		}

@@ -254,10 +254,17 @@ namespace updater
 
 			if (engine_reload && Core.mainupdater.changer_pid != 0)
 			{
-				Process p = Process.GetProcessById(Core.mainupdater.changer_pid);
-				if (p != null)
+				try
 				{
-					Copydata.SendWMData(p.MainWindowHandle, "reloadxml");
+					Process p = Process.GetProcessById(Core.mainupdater.changer_pid);
+					if (p != null)
+					{
+						Copydata.SendWMData(p.MainWindowHandle, "reloadxml");
+					}
+				}
+				catch (ArgumentException)
+				{
+					//loader already closed
 				}
 			}
 

@@ -56,7 +56,7 @@ namespace controls
             download_percent = 0;
             download_error = DownloadError.none;
 
-            if (downloadthread == null || downloadthread.ThreadState != System.Threading.ThreadState.Running)
+            if (downloadthread == null || !downloadthread.IsAlive)
             {
                 downloadthread = new Thread(DownloadWorker);
                 downloadthread.Start();
@@ -108,9 +108,10 @@ namespace controls
                         if (DateTime.Now.Subtract(start).TotalMilliseconds > 0)
                             download_speed = (int)(bytesRead / DateTime.Now.Subtract(start).TotalMilliseconds);
 
-                        download_percent = (int)(((double)downloaded / (double)toDownload) * 100);  // for display
+                        if (toDownload > 0)
+                            download_percent = (int)(((double)downloaded / (double)toDownload) * 100);  // for display
 
-                        if (downloaded >= toDownload)
+                        if (toDownload > 0 && downloaded >= toDownload)
                             break;
 
                         CallRefresh(false);
