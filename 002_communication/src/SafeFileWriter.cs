@@ -40,6 +40,7 @@ class SafeFileWriter : IDisposable {
             File.Replace(tempPath, path, null);
           }
           Console.WriteLine("SafeFileWriter {0} Dispose: took us {1} tries.", path, tries + 1);
+          WriterException = null;
         } catch (IOException e) {
           WriterException = e;
           Thread.Sleep(100);

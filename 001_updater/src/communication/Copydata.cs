@@ -28,6 +28,7 @@ namespace communication
 			Marshal.StructureToPtr(cds, data, true);
 			SendMessage(hwnd, 0x4A, 0, data);
 			Marshal.FreeHGlobal(data);
+			Marshal.FreeHGlobal(cds.lpData);
 		}
 
 	}

@@ -43,10 +43,10 @@ namespace controls
         {
             get
             {
-                Stack<UpdateEnity> base_items = new Stack<UpdateEnity>();
+                List<UpdateEnity> base_items = new List<UpdateEnity>();
                 foreach (UpdateEnity base_item in listbox.Items)
                 {
-                    base_items.Push(base_item);
+                    base_items.Add(base_item);
                 }
                 return base_items.ToArray();
             }

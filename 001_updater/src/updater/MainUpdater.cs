@@ -46,11 +46,18 @@ namespace updater
                 string[] args2 = Environment.GetCommandLineArgs()[1].Split(';');
                 if(args2.Length == 4)
                 {
-                    version_clients = Convert.ToInt32(args2[0]);
-                    version_apps    = Convert.ToInt32(args2[1]);
-                    version_engine  = Convert.ToInt32(args2[2]);
-                    changer_pid     = Convert.ToInt32(args2[3]);
-                    badrun          = false;
+                    try
+                    {
+                        version_clients = Convert.ToInt32(args2[0]);
+                        version_apps    = Convert.ToInt32(args2[1]);
+                        version_engine  = Convert.ToInt32(args2[2]);
+                        changer_pid     = Convert.ToInt32(args2[3]);
+                        badrun          = false;
+                    }
+                    catch (Exception)
+                    {
+                        // a field that is no number leaves badrun set
+                    }
                 }
             }
             // Set here so that Core points to this form before Load starts any network thread.

@@ -36,7 +36,7 @@ namespace updater
 				return;
 			}
 
-			String content = System.Text.Encoding.ASCII.GetString(answer);
+			String content = System.Text.Encoding.UTF8.GetString(answer);
 
 			LoadXML(content);
             

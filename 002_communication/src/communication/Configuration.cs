@@ -107,7 +107,7 @@ namespace communication
         static void SaveVariable(StreamWriter writer, string name, string var)
         {
             writer.Write("<" + name + ">");
-            writer.Write(var);
+            writer.Write(System.Security.SecurityElement.Escape(var));
             writer.WriteLine("</" + name + ">");
         }
 
