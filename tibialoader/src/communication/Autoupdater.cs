@@ -69,7 +69,6 @@ namespace communication
             {
                 WebClient wc = new WebClient();
                 Stream data = wc.OpenRead(getask);
-                DateTime start = DateTime.Now;
 
                 int toDownload = System.Convert.ToInt32(wc.ResponseHeaders["Content-Length"]);
                 byte[] final = new byte[toDownload];
@@ -120,7 +119,6 @@ namespace communication
             {
                 WebClient wc = new WebClient();
                 Stream data = wc.OpenRead(url);
-                DateTime start = DateTime.Now;
 
                 int toDownload = System.Convert.ToInt32(wc.ResponseHeaders["Content-Length"]);
 

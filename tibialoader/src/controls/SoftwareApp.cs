@@ -109,7 +109,7 @@ namespace controls
                             download_speed = (int)(bytesRead / DateTime.Now.Subtract(start).TotalMilliseconds);
 
                         if (toDownload > 0)
-                            download_percent = (int)(((double)downloaded / (double)toDownload) * 100);  // for display
+                            download_percent = (int)(((double)downloaded / toDownload) * 100);  // for display
 
                         if (toDownload > 0 && downloaded >= toDownload)
                             break;

@@ -120,8 +120,6 @@ namespace controls
             if (app != null)
             {
                 Graphics g = e.Graphics;
-                int i = e.Index;
-                int selindex = listbox.SelectedIndex;
 
                 g.DrawString(app.displayname, bigfont, forebrush, e.Bounds.Left + 5, e.Bounds.Top + 5);
                 g.DrawString(app.desc, smallfont, forebrush, e.Bounds.Left + 5, e.Bounds.Top + 10 + g.MeasureString(app.displayname, bigfont).Height);

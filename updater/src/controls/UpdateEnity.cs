@@ -125,7 +125,7 @@ namespace controls
 				writestream.Close();
 				stream.Close();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				this.download_error = DownloadError.unknown;
 				install_state = InstallState.error;

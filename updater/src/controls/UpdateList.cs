@@ -141,10 +141,6 @@ namespace controls
 
             Graphics G = e.Graphics;
 
-            int index = e.Index;
-            int selIndex = listbox.SelectedIndex;
-
-
             G.DrawString(app.displayname, bigfont, forebrush, e.Bounds.Left + 5, e.Bounds.Top + 5);
 
             G.DrawString(app.desc, smallfont, forebrush, e.Bounds.Left + 5, e.Bounds.Top + 10 + G.MeasureString(app.displayname, bigfont).Height);

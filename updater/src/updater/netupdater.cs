@@ -12,7 +12,6 @@ namespace updater
     using communication;
     using controls;
 
-	using System.Text;
 	using System.Xml;
 
     class netupdater
@@ -209,7 +208,7 @@ namespace updater
 					}
 
 				}
-				catch (ArgumentException are)
+				catch (ArgumentException)
 				{
 					//loader already closed
 				}
@@ -302,7 +301,6 @@ namespace updater
 			{
 				WebClient client = new WebClient();
 				Stream stream = client.OpenRead(url);
-				DateTime timestamp = DateTime.Now;
 				int downloadsize = Convert.ToInt32(client.ResponseHeaders["Content-Length"]);
 				if (downloadsize == 0)
 					throw new Exception("Content-Length == 0 or no content length");
@@ -322,7 +320,7 @@ namespace updater
 				output = d;
 				return true;
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 
 			}
